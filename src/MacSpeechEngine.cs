@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using AppKit;
 using CoreFoundation;
@@ -51,8 +52,8 @@ namespace Jalmebex.PhonoWriter.SpeechEngines.Mac
                     // Entries look like "Name (fr)"; SetVoiceToUse strips this suffix again, so
                     // the two formats must stay in step.
                     AvailableVoices.Add($"{vname} ({(vlang.Length > 1 ? vlang.Substring(0, 2) : "")})");
-                    // Throws if two voices share a display name, since Add rejects duplicate keys.
-                    _voices.Add(vname, voice);
+                    // Where two voices share a display name, the first one is kept.
+                    _voices.TryAdd(vname, voice);
 
                     languages.Add(vlang);
                 }
@@ -88,8 +89,9 @@ namespace Jalmebex.PhonoWriter.SpeechEngines.Mac
         // Dispose
         public override void Dispose()
         {
-            // Only the recognizers are disposed; the synthesizers are left alone.
             _recognizersManager.Dispose();
+            _synthesizer.Dispose();
+            _recogSynthesizer.Dispose();
         }
 
         // Speaks a text to the speakers
@@ -123,9 +125,13 @@ namespace Jalmebex.PhonoWriter.SpeechEngines.Mac
 
             NSApplication.SharedApplication.InvokeOnMainThread(() =>
             {
-                // The file is written on the main thread; the existence and length checks below
-                // run only after this call returns.
+                // Rendering goes on after the start call returns, so it is let finish before
+                // stopping; the existence and length checks below run only after this call returns.
                 _recogSynthesizer.StartSpeakingStringtoURL(text, url);
+                while (_recogSynthesizer.IsSpeaking)
+                {
+                    Thread.Sleep(10);
+                }
                 _recogSynthesizer.StopSpeaking();
             });
 

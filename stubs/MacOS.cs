@@ -1,10 +1,12 @@
 // Stand-in for the macOS types of Xamarin.Mac that the engine uses (Foundation, CoreFoundation,
-// AppKit). The "main thread" is a lock, the system voices are a table of three, the speaker is
+// AppKit). The "main thread" is a lock, the system voices are a table of four, the speaker is
 // standard output, and a recording to a file holds the spoken words as text, not sound.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using CoreFoundation;
 using Foundation;
 
@@ -29,11 +31,16 @@ namespace CoreFoundation
 
 namespace Foundation
 {
-    public class NSObject
+    public class NSObject : IDisposable
     {
         public void InvokeOnMainThread(Action action)
         {
             DispatchQueue.MainQueue.DispatchSync(action);
+        }
+
+        // Nothing native to release here
+        public void Dispose()
+        {
         }
     }
 
@@ -107,9 +114,12 @@ namespace AppKit
             ("voice.thomas", "Thomas", "fr_FR"),
             ("voice.amelie", "Amelie", "fr_CA"),
             ("voice.alex", "Alex", "en_US"),
+            ("voice.alex.gb", "Alex", "en_GB"),
         };
 
         private DateTime _speakingUntil = DateTime.MinValue;
+        private Task _rendering = Task.CompletedTask;
+        private CancellationTokenSource _stopRendering = new CancellationTokenSource();
 
         public static string[] AvailableVoices => _table.Select(v => v.Id).ToArray();
         public static string DefaultVoice => _table[2].Id;
@@ -128,7 +138,7 @@ namespace AppKit
         public float Rate { get; set; } = 175;
         public float Volume { get; set; } = 1;
 
-        public bool IsSpeaking => DateTime.UtcNow < _speakingUntil;
+        public bool IsSpeaking => DateTime.UtcNow < _speakingUntil || !_rendering.IsCompleted;
 
         public void StartSpeakingString(string text)
         {
@@ -137,14 +147,25 @@ namespace AppKit
             _speakingUntil = DateTime.UtcNow.AddMinutes(words / Rate);
         }
 
+        // As on macOS, the file is created at once and filled after the call returns
         public void StartSpeakingStringtoURL(string text, NSUrl url)
         {
-            File.WriteAllText(url.Path, text);
+            var stop = _stopRendering = new CancellationTokenSource();
+            File.WriteAllText(url.Path, "");
+            _rendering = Task.Run(async () =>
+            {
+                await Task.Delay(20);
+                if (!stop.IsCancellationRequested)
+                {
+                    File.WriteAllText(url.Path, text);
+                }
+            });
         }
 
         public void StopSpeaking()
         {
             _speakingUntil = DateTime.MinValue;
+            _stopRendering.Cancel();
         }
     }
 }

@@ -38,7 +38,8 @@ namespace Jalmebex.PhonoWriter.SpeechEngines.Tests
         public void ListsVoicesAndLanguages()
         {
             Assert.All(_engine.AvailableVoices, v => Assert.Matches(@"^\w+ \([a-z]{2}\)$", v));
-            Assert.Equal(new[] { "en_US", "fr_CA", "fr_FR" }, _engine.AvailableLanguages.OrderBy(l => l));
+            // Two voices share the name Alex
+            Assert.Equal(new[] { "en_GB", "en_US", "fr_CA", "fr_FR" }, _engine.AvailableLanguages.OrderBy(l => l));
         }
 
         [Fact]
